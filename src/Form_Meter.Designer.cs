@@ -200,6 +200,7 @@ namespace MBus_Utility
             this.Name = "Form_Meter";
             this.Text = "Add Meter";
             this.Load += new System.EventHandler(this.Form_Meter_Load);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.Form_Meter_FormClosing);
             this.ResumeLayout(false);
             this.PerformLayout();
 

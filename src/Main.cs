@@ -285,7 +285,7 @@ namespace MBus_Utility
             this.MeterScanned = false;
             this.IsEuFixed = false;
             this.currentEuDataNum = 0;
-            this.MeterButton = new Button[6];
+            this.MeterButton = new Button[7];
             this.MeterTmpeData = new byte[0x40];
             TabPage tabModule = new TabPage();
             TabPage tabMeter = new TabPage();
@@ -391,7 +391,7 @@ namespace MBus_Utility
             groupSwitch.Size = isGW7838 ? new Size(314, 353) : new Size(627, 353);
             groupSwitch.Location = new Point(8, 74);
             tabModule.Controls.Add(groupSwitch);
-            for (i = 0; i < 6; i++)
+            for (i = 0; i < 7; i++)
             {
                 this.MeterButton[i] = new Button();
                 this.MeterButton[i].Font = boldFont;
@@ -600,7 +600,9 @@ namespace MBus_Utility
                 this.MeterButton[4].Text = "Delete";
                 this.MeterButton[5].Click += new EventHandler(this.btn_DeleteAll_Click);
                 this.MeterButton[5].Text = "Delete All";
-                for (i = 0; i < 6; i++)
+                this.MeterButton[6].Click += new EventHandler(this.btn_Scan_Click);
+                this.MeterButton[6].Text = "Scan";
+                for (i = 0; i < 7; i++)
                 {
                     this.MeterButton[i].Location = new Point(10 + (85 * i), 20);
                     tabMeter.Controls.Add(this.MeterButton[i]);
@@ -928,7 +930,10 @@ namespace MBus_Utility
                         {
                             if (this.MeterQuantity != 0)
                             {
-                                eeppArray[num2 - 1].eepdata[8] = (byte)num3;
+                                if (eeppArray[num2 - 1].eepdata[0] == 1)
+                                {
+                                    eeppArray[num2 - 1].eepdata[8] = (byte)num3;
+                                }
                                 this.MeterEEPData.Add(eeppArray[num2 - 1]);
                                 num2++;
                                 num3 = 0;
@@ -1009,7 +1014,10 @@ namespace MBus_Utility
                             }
                         }
                     }
-                    eeppArray[num2 - 1].eepdata[8] = (byte)num3;
+                    if (eeppArray[num2 - 1].eepdata[0] == 1)
+                    {
+                        eeppArray[num2 - 1].eepdata[8] = (byte)num3;
+                    }
                     this.MeterEEPData.Add(eeppArray[num2 - 1]);
                     num2++;
                     this.datagridview_Meter.DataSource = this.datatable_Meter.DefaultView;
@@ -1491,7 +1499,10 @@ namespace MBus_Utility
             else if (this.MeterScanned && !this.IsEuFixed)
             {
                 this.MBlock.Clear();
-                this.MBusMeter.RemoveLast();
+                if (this.MBusMeter.Count != 0)
+                {
+                    this.MBusMeter.RemoveLast();
+                }
             }
         }
 
@@ -1625,10 +1636,10 @@ namespace MBus_Utility
             if (this.SelectToDelete != 0xff)
             {
                 this.MeterEEPData.RemoveAt(this.SelectToDelete);
+                this.MeterQuantity = (byte) (this.MeterQuantity - 1);
             }
             this.datatable_Meter.Rows.Clear();
             this.CurrentModAddr = 0;
-            this.MeterQuantity = (byte) (this.MeterQuantity - 1);
             if (this.MeterQuantity != 0)
             {
                 for (int i = 0; i < this.MeterQuantity; i++)
@@ -2073,6 +2084,7 @@ namespace MBus_Utility
                 {
                     switch (this.MeterEEPData[i].eepdata[0])
                     {
+                        case 0x81:
                         case 1:
                             this.DrawEuMeter(i);
                             this.CurrentMeterProtocols[i] = 1;

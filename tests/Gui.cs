@@ -21,18 +21,21 @@ namespace MBus_Utility.Tests
             Exception error = null;
             Thread thread = new Thread(() =>
             {
+                ThreadExceptionEventHandler thrown = (sender, e) => error = error ?? e.Exception;
+                Application.ThreadException += thrown;
                 try
                 {
                     body();
                 }
                 catch (Exception e)
                 {
-                    error = e;
+                    error = error ?? e;
                 }
                 foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
                 {
                     form.Dispose();
                 }
+                Application.ThreadException -= thrown;
             });
             thread.IsBackground = true;
             thread.SetApartmentState(ApartmentState.STA);
@@ -94,6 +97,13 @@ namespace MBus_Utility.Tests
                         texts.Add(Field<string>(form, "msgbox_text"));
                         string button = (texts.Count <= buttons.Length) ? buttons[texts.Count - 1] : "OK";
                         form.Controls.OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick();
+                    }
+                    else if (form.GetType().Name == "DialogForm")
+                    {
+                        answered.Add(form);
+                        object dialog = Field<object>(form, "owner");
+                        Field<ComboBox>(dialog, "fileNameComboBox").Text = file;
+                        Field<Button>(dialog, "openSaveButton").PerformClick();
                     }
                 }
             };
