@@ -273,7 +273,7 @@ namespace MBus_Utility
                         return;
                     }
                     Cpoint = "-";
-                    MForm.datatable_Meter.Rows[0].ItemArray[7] = Cycletxt.Text;
+                    MForm.datatable_Meter.Rows[0][7] = Cycletxt.Text;
                     MForm.datagridview_Meter.Rows[0].Cells[7].Value = Cycletxt.Text;
                 }
             
@@ -328,7 +328,7 @@ namespace MBus_Utility
                         MForm.CurrentMeterMediums[MForm.MeterQuantity]=medium0;
                         MForm.MeterQuantity++;
                         MForm.MeterProtocol |= 0x01;
-                        MForm.MeterPollingTime = Convert.ToInt16(Cycletxt.Text);
+                        MForm.MeterPollingTime = Convert.ToUInt16(Cycletxt.Text);
                         Funitj = MForm.EU_FixedDataValue[MForm.MeterTemp[9] & 0x3f];
                         
                         // Each data row records the current register address in four hex digits,
@@ -487,7 +487,7 @@ namespace MBus_Utility
                        MForm.CurrentMeterMediums[MForm.MeterQuantity] =(byte)MForm.ScanEuType;
                        MForm.MeterQuantity++;
                        MForm.MeterProtocol |= 0x01;
-                       MForm.MeterPollingTime = Convert.ToInt16(Cycletxt.Text);
+                       MForm.MeterPollingTime = Convert.ToUInt16(Cycletxt.Text);
                        MForm.currentEuMeterNum++;
                        // MBlock is emptied after use so that the next meter's records do not mix
                        // with this one's.
@@ -611,7 +611,7 @@ namespace MBus_Utility
                     MForm.CurrentMeterMediums[MForm.MeterQuantity] = (byte)MForm.ScanCnType;
                     MForm.MeterQuantity++;
                     MForm.MeterProtocol |= 0x02;
-                    MForm.MeterPollingTime = Convert.ToInt16(Cycletxt.Text);
+                    MForm.MeterPollingTime = Convert.ToUInt16(Cycletxt.Text);
                 }
                // The scanned result is used only once. Clearing the flag makes the next dialog
                // query the bus instead.
@@ -625,9 +625,9 @@ namespace MBus_Utility
                 {
                     Proc = "EN-13757";
                     Mod = "-";
-                    // The first eight characters are read as four hex byte pairs. Shorter text
-                    // would throw in Substring, and non-hex text would throw in Convert.ToByte.
-                    if (Sn.Length < 8)
+                    // The first eight characters are read as four hex byte pairs. Shorter or
+                    // non-hex text is refused here, before Substring and Convert.ToByte use it.
+                    if ((Sn.Length < 8) || !ulong.TryParse(Sn.Substring(0, 8), System.Globalization.NumberStyles.AllowHexSpecifier, null, out ulong serial))
                     {
                         System.Windows.Forms.MessageBox.Show("Meter serial number is error!", "Add Meter",
                         System.Windows.Forms.MessageBoxButtons.OK,
@@ -753,7 +753,7 @@ namespace MBus_Utility
                         MForm.CurrentMeterMediums[MForm.MeterQuantity] = medium0;
                         MForm.MeterQuantity++;
                         MForm.MeterProtocol |= 0x01;
-                        MForm.MeterPollingTime = Convert.ToInt16(Cycletxt.Text);
+                        MForm.MeterPollingTime = Convert.ToUInt16(Cycletxt.Text);
                         Funitj = MForm.EU_FixedDataValue[MForm.MeterTemp[9] & 0x3f];
                         
                         Rlen = MForm.CurrentModAddr;
@@ -897,7 +897,7 @@ namespace MBus_Utility
                        MForm.CurrentMeterMediums[MForm.MeterQuantity] =(byte)MForm.ScanEuType;
                        MForm.MeterQuantity++;
                        MForm.MeterProtocol |= 0x01;
-                       MForm.MeterPollingTime = Convert.ToInt16(Cycletxt.Text);
+                       MForm.MeterPollingTime = Convert.ToUInt16(Cycletxt.Text);
                        MForm.currentEuMeterNum++;
                        MForm.MBlock.Clear();
                     }
@@ -913,7 +913,7 @@ namespace MBus_Utility
                     
                     // A CJ/T-188 serial uses 14 hex characters, which make 7 bytes sent last byte
                     // first, like the EN-13757 serial.
-                    if (Sn.Length < 14)
+                    if ((Sn.Length < 14) || !ulong.TryParse(Sn.Substring(0, 14), System.Globalization.NumberStyles.AllowHexSpecifier, null, out ulong serial))
                     {
                         System.Windows.Forms.MessageBox.Show("Meter serial number is error!", "Add Meter",
                         System.Windows.Forms.MessageBoxButtons.OK,
@@ -1090,7 +1090,7 @@ namespace MBus_Utility
                     MForm.CurrentMeterMediums[MForm.MeterQuantity] =(byte)MForm.ScanCnType;
                     MForm.MeterQuantity++;
                     MForm.MeterProtocol |= 0x02;
-                    MForm.MeterPollingTime = Convert.ToInt16(Cycletxt.Text);
+                    MForm.MeterPollingTime = Convert.ToUInt16(Cycletxt.Text);
                 }
                 Close();
             }

@@ -73,7 +73,7 @@ namespace MBus_Utility
         public byte[,] MeterData;
         public byte MeterQuantity;
         public byte MeterProtocol;
-        public short MeterPollingTime;
+        public ushort MeterPollingTime;
 
         public byte[] MeterTmpeData;
         public string ScanEuID;
@@ -632,6 +632,12 @@ namespace MBus_Utility
         {
             byte[] rawdata = new byte[0x200];
             byte[] buf = new byte[0x200];
+            byte nodeId;
+            if (!byte.TryParse(this.txt_Modbus_NodeID.Text, System.Globalization.NumberStyles.AllowHexSpecifier, null, out nodeId))
+            {
+                MessageBox.Show("Modbus ID error!", "Modbus ID", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                return;
+            }
             if (MessageBox.Show("Change the Modbus Node ID?", "Confirm", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes)
             {
                 int len = 0;
@@ -642,7 +648,7 @@ namespace MBus_Utility
                 buf[len++] = 0;
                 buf[len++] = 2;
                 buf[len++] = 4;
-                buf[len++] = Convert.ToByte(this.txt_Modbus_NodeID.Text, 0x10);
+                buf[len++] = nodeId;
                 buf[len++] = 0;
                 buf[len++] = 0;
                 buf[len++] = 0;
@@ -662,6 +668,15 @@ namespace MBus_Utility
         {
             byte[] buf = new byte[0x200];
             byte[] rawdata = new byte[0x200];
+            byte octet;
+            for (int i = 0; i < 4; i++)
+            {
+                if (!byte.TryParse(this.txt_ModbusTCP_IP[i].Text, out octet) || !byte.TryParse(this.txt_ModbusTCP_Mask[i].Text, out octet) || !byte.TryParse(this.txt_ModbusTCP_Gateway[i].Text, out octet))
+                {
+                    MessageBox.Show("Network parameter error!", "IP configure", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                    return;
+                }
+            }
             if (MessageBox.Show("Change Network Setting?", "Confirm", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes)
             {
                 int index = 0;
@@ -689,7 +704,7 @@ namespace MBus_Utility
                 buf[index++] = 0xff;
                 buf[index++] = 0xff;
                 int num2 = this.SendandReceive(index, buf, rawdata);
-                if ((num2 != 12) || ((rawdata[0] != 1) || (rawdata[1] != 0x27)))
+                if ((num2 != 6) || ((rawdata[0] != 1) || (rawdata[1] != 0x27)))
                 {
                     MessageBox.Show("Change network parameter fail!", "IP configure", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 }
@@ -824,85 +839,91 @@ namespace MBus_Utility
             object[] values = new object[11];
             Stream stream = new FileStream(xmlFilePath, FileMode.Open);
             XmlTextReader reader = new XmlTextReader(stream);
-            reader.XmlResolver = null;
-            reader.MoveToContent();
-            while (reader.Read())
+            try
             {
-                if (reader.Name == "meterDT")
+                reader.XmlResolver = null;
+                reader.MoveToContent();
+                while (reader.Read())
                 {
-                    reader.MoveToAttribute("Folder");
-                }
-                if (reader.Name == "Folder")
-                {
-                    reader.MoveToElement();
-                    values[0] = reader.ReadString();
-                    reader.MoveToAttribute("Serial");
-                }
-                if (reader.Name == "Serial")
-                {
-                    reader.MoveToElement();
-                    values[1] = reader.ReadString();
-                    reader.MoveToAttribute("Protocol");
-                }
-                if (reader.Name == "Protocol")
-                {
-                    reader.MoveToElement();
-                    values[2] = reader.ReadString();
-                    reader.MoveToAttribute("Address");
-                }
-                if (reader.Name == "Address")
-                {
-                    reader.MoveToElement();
-                    values[3] = reader.ReadString();
-                    reader.MoveToAttribute("Medium");
-                }
-                if (reader.Name == "Medium")
-                {
-                    reader.MoveToElement();
-                    values[4] = reader.ReadString();
-                    reader.MoveToAttribute("Value");
-                }
-                if (reader.Name == "Value")
-                {
-                    reader.MoveToElement();
-                    values[5] = reader.ReadString();
-                    reader.MoveToAttribute("Unit");
-                }
-                if (reader.Name == "Unit")
-                {
-                    reader.MoveToElement();
-                    values[6] = reader.ReadString();
-                    reader.MoveToAttribute("Cycle");
-                }
-                if (reader.Name == "Cycle")
-                {
-                    reader.MoveToElement();
-                    values[7] = reader.ReadString();
-                    reader.MoveToAttribute("Description");
-                }
-                if (reader.Name == "Description")
-                {
-                    reader.MoveToElement();
-                    values[8] = reader.ReadString();
-                    reader.MoveToAttribute("Register");
-                }
-                if (reader.Name == "Register")
-                {
-                    reader.MoveToElement();
-                    values[9] = reader.ReadString();
-                    reader.MoveToAttribute("DIF_VIF");
-                }
-                if (reader.Name == "DIF_VIF")
-                {
-                    reader.MoveToElement();
-                    values[10] = reader.ReadString();
-                    reader.MoveToAttribute("meterDT");
-                    DataRow row = table.NewRow();
-                    row.ItemArray = values;
-                    table.Rows.Add(row);
+                    if (reader.Name == "meterDT")
+                    {
+                        reader.MoveToAttribute("Folder");
+                    }
+                    if (reader.Name == "Folder")
+                    {
+                        reader.MoveToElement();
+                        values[0] = reader.ReadString();
+                        reader.MoveToAttribute("Serial");
+                    }
+                    if (reader.Name == "Serial")
+                    {
+                        reader.MoveToElement();
+                        values[1] = reader.ReadString();
+                        reader.MoveToAttribute("Protocol");
+                    }
+                    if (reader.Name == "Protocol")
+                    {
+                        reader.MoveToElement();
+                        values[2] = reader.ReadString();
+                        reader.MoveToAttribute("Address");
+                    }
+                    if (reader.Name == "Address")
+                    {
+                        reader.MoveToElement();
+                        values[3] = reader.ReadString();
+                        reader.MoveToAttribute("Medium");
+                    }
+                    if (reader.Name == "Medium")
+                    {
+                        reader.MoveToElement();
+                        values[4] = reader.ReadString();
+                        reader.MoveToAttribute("Value");
+                    }
+                    if (reader.Name == "Value")
+                    {
+                        reader.MoveToElement();
+                        values[5] = reader.ReadString();
+                        reader.MoveToAttribute("Unit");
+                    }
+                    if (reader.Name == "Unit")
+                    {
+                        reader.MoveToElement();
+                        values[6] = reader.ReadString();
+                        reader.MoveToAttribute("Cycle");
+                    }
+                    if (reader.Name == "Cycle")
+                    {
+                        reader.MoveToElement();
+                        values[7] = reader.ReadString();
+                        reader.MoveToAttribute("Description");
+                    }
+                    if (reader.Name == "Description")
+                    {
+                        reader.MoveToElement();
+                        values[8] = reader.ReadString();
+                        reader.MoveToAttribute("Register");
+                    }
+                    if (reader.Name == "Register")
+                    {
+                        reader.MoveToElement();
+                        values[9] = reader.ReadString();
+                        reader.MoveToAttribute("DIF_VIF");
+                    }
+                    if (reader.Name == "DIF_VIF")
+                    {
+                        reader.MoveToElement();
+                        values[10] = reader.ReadString();
+                        reader.MoveToAttribute("meterDT");
+                        DataRow row = table.NewRow();
+                        row.ItemArray = values;
+                        table.Rows.Add(row);
+                    }
                 }
             }
-            reader.Close();
+            finally
+            {
+                reader.Close();
+            }
             return table;
         }
 
@@ -966,7 +987,7 @@ namespace MBus_Utility
                                     this.MeterProtocol = (byte)(this.MeterProtocol | 2);
                                     if (this.MeterQuantity == 1)
                                     {
-                                        this.MeterPollingTime = Convert.ToInt16(row[7]);
+                                        this.MeterPollingTime = Convert.ToUInt16(row[7]);
                                     }
                                     flag = false;
                                 }
@@ -998,7 +1019,7 @@ namespace MBus_Utility
                                     this.MeterProtocol = (byte)(this.MeterProtocol | 1);
                                     if (this.MeterQuantity == 1)
                                     {
-                                        this.MeterPollingTime = Convert.ToInt16(row[7]);
+                                        this.MeterPollingTime = Convert.ToUInt16(row[7]);
                                     }
                                     flag = true;
                                 }
@@ -1644,7 +1665,7 @@ namespace MBus_Utility
             {
                 for (int i = 0; i < this.MeterQuantity; i++)
                 {
-                    for (int j = 0; j < 0x40; j++)
+                    for (int j = 0; j < 0x80; j++)
                     {
                         this.MeterData[i, j] = this.MeterEEPData[i].eepdata[j];
                     }
@@ -1780,7 +1801,7 @@ namespace MBus_Utility
             {
                 this.MeterQuantity = destinationArray[0];
                 this.MeterProtocol = destinationArray[1];
-                this.MeterPollingTime = Convert.ToInt16((int) ((destinationArray[2] << 8) + destinationArray[3]));
+                this.MeterPollingTime = Convert.ToUInt16((int) ((destinationArray[2] << 8) + destinationArray[3]));
                 for (int i = 0; i < this.MeterQuantity; i++)
                 {
                     num = 0;
@@ -1817,7 +1838,7 @@ namespace MBus_Utility
                         buf[num++] = 0;
                         buf[num++] = (byte) (((rawdata[11] + 1) - 0x37) / 2);
                         num4 = this.SendandReceive(num, buf, rawdata);
-                        if (num4 != ((buf[5] * 2) + 5))
+                        if (num4 != ((buf[5] * 2) + 3))
                         {
                             this.MeterQuantity = 0;
                             MessageBox.Show("Read meter configuration fail!", "Get meter setting", MessageBoxButtons.OK, MessageBoxIcon.Hand);
@@ -2255,8 +2276,8 @@ namespace MBus_Utility
                         buffer[1] = 2;
                         buffer[2] = 0;
                         buffer[3] = 0;
-                        buffer[4] = 0;
-                        buffer[5] = 6;
+                        buffer[4] = (byte) (len >> 8);
+                        buffer[5] = (byte) len;
                         Array.Copy(data, 0, buffer, 6, len);
                         this.Modbus_Client.Client.SendTo(buffer, this.Host_IP);
                         index = this.Modbus_Client.Client.ReceiveFrom(buffer3, ref remoteEP);

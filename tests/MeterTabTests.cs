@@ -122,16 +122,20 @@ namespace MBus_Utility.Tests
         }
 
         [Fact]
-        public void LongRecordIsReadInTwoPartsAndABadOneIsRefused()
+        public void LongRecordIsReadInTwoPartsKeptOnDeleteAndABadOneIsRefused()
         {
-            GatewayModule.Gateway module = Module(0);
-            module.MeterHeader = new byte[] { 1, 1, 0, 60 };
-            byte[] record = new byte[] { 1, 56, 0xfd, 0x12, 0x34, 0x56, 0x78, 7, 56 }.Concat(Enumerable.Repeat(new byte[] { 0x04, 0x13 }, 28).SelectMany(b => b)).ToArray();
-            record.CopyTo(module.Meters[0], 0);
+            GatewayModule.Gateway module = Module(2);
+            module.Meters[1] = new byte[] { 1, 56, 0xfd, 0x12, 0x34, 0x56, 0x78, 7, 56 }.Concat(Enumerable.Repeat(new byte[] { 0x04, 0x13 }, 28).SelectMany(b => b)).Concat(new byte[63]).ToArray();
             Gui.Run(() =>
             {
                 Main main = StartOnMeterTab(module);
                 List<string> rows = Rows(main);
+                Assert.Equal(36, rows.Count);
+                Assert.Equal("|||||32 Bit Integer|10⁻³ m³||Volume|0041|0413", rows[35]);
+                Click(main, "Delete");
+                Gui.Field<ListBox>(main.DeleteForm, "lst_Meter").SelectedIndex = 0;
+                Click(main.DeleteForm, "btn_Delete_OK");
+                rows = Rows(main);
                 Assert.Equal(29, rows.Count);
                 Assert.Equal("|||||32 Bit Integer|10⁻³ m³||Volume|0036|0413", rows[28]);
                 module.Meters[0][0] = 0;
@@ -186,8 +190,12 @@ namespace MBus_Utility.Tests
                 Main main = StartOnMeterTab(module);
                 Assert.Empty(Click(main, "Scan"));
                 Assert.Equal("12345678", Gui.Field<TextBox>(main.MeterForm, "Sntxt").Text);
+                Gui.Field<TextBox>(main.MeterForm, "Cycletxt").Text = "40000";
                 Assert.Empty(Click(main.MeterForm, "btn_AddMeter"));
-                Assert.Equal(Table.Take(7).Select(row => row.Replace("EN-13757|-|", "EN-13757|5|")), Rows(main));
+                List<string> added = Table.Take(7).Select(row => row.Replace("EN-13757|-|", "EN-13757|5|").Replace("|60|", "|40000|")).ToList();
+                Assert.Equal(added, Rows(main));
+                Assert.Equal(new[] { "Save the meter configuration?", "Save meter data OK" }, Click(main, "Save", "Yes"));
+                Assert.Equal(added, Rows(Restart(main, module)));
             });
             module.Stop();
         }

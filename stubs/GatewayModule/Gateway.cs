@@ -1,7 +1,8 @@
 // Stand-in for the M-Bus-to-Modbus gateway module (I-7590, GW-7828, GW-7838), a device that is
 // not rebuilt here. It answers the requests that MBus_Utility sends over Ethernet, as listed in
 // ../shared/gateway-protocol.md, from a new module's state kept in memory, and finds the meters
-// on its bus in a list of meter frames.
+// on its bus in a list of meter frames. Unlike that page, it frames each request by the length in
+// its header, answers every write with 6 bytes and a read of k registers with 2k data bytes.
 namespace GatewayModule
 {
     using System;
@@ -79,10 +80,10 @@ namespace GatewayModule
             }
         }
 
-        // One client at a time; each read brings one request behind the 6-byte header.
+        // One client at a time; each request comes behind a 6-byte header whose last two bytes
+        // give the request's length.
         private void Serve()
         {
-            byte[] buffer = new byte[512];
             try
             {
                 while (true)
@@ -90,12 +91,13 @@ namespace GatewayModule
                     using (this.Client = this.Listener.AcceptTcpClient())
                     {
                         NetworkStream stream = this.Client.GetStream();
-                        int len;
-                        while ((len = stream.Read(buffer, 0, buffer.Length)) > 6)
+                        byte[] header;
+                        byte[] request;
+                        while (((header = Read(stream, 6)) != null) && ((request = Read(stream, (header[4] << 8) + header[5])) != null))
                         {
-                            byte[] reply = this.Answer(buffer.Skip(6).Take(len - 6).ToArray());
-                            byte[] header = new byte[] { buffer[0], buffer[1], 0, 0, (byte) (reply.Length >> 8), (byte) reply.Length };
-                            stream.Write(header.Concat(reply).ToArray(), 0, 6 + reply.Length);
+                            byte[] reply = this.Answer(request);
+                            byte[] replyHeader = new byte[] { header[0], header[1], 0, 0, (byte) (reply.Length >> 8), (byte) reply.Length };
+                            stream.Write(replyHeader.Concat(reply).ToArray(), 0, 6 + reply.Length);
                         }
                     }
                 }
@@ -104,6 +106,20 @@ namespace GatewayModule
             {
                 // The listener was stopped, or the client went away while the module was stopped.
             }
+        }
+
+        // The next `count` bytes; null when the client has gone.
+        private static byte[] Read(NetworkStream stream, int count)
+        {
+            byte[] buffer = new byte[count];
+            for (int done = 0, len; done < count; done += len)
+            {
+                if ((len = stream.Read(buffer, done, count - done)) == 0)
+                {
+                    return null;
+                }
+            }
+            return buffer;
         }
 
         public byte[] Answer(byte[] request)
@@ -149,7 +165,7 @@ namespace GatewayModule
                 case 0x26:
                     if ((address < 100) && (count <= 0x20))
                     {
-                        reply = (count == 0x20) ? this.Meters[address].Take(64).ToArray() : this.Meters[address].Skip(64).Take((2 * count) + 2).ToArray();
+                        reply = (count == 0x20) ? this.Meters[address].Take(64).ToArray() : this.Meters[address].Skip(64).Take(2 * count).ToArray();
                     }
                     break;
 
@@ -201,7 +217,6 @@ namespace GatewayModule
             else if ((address == 0xca) && (data.Length >= 12))
             {
                 this.Network = data.Take(12).ToArray();
-                return request.Take(12).ToArray();
             }
             else
             {
