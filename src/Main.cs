@@ -616,15 +616,15 @@ namespace MBus_Utility
 
         private void Devicetab_SelectedIndexChanged(object sender, EventArgs e)
         {
-            if (Devicetab.SelectedTab.Text == "Meter")
+            if (this.Devicetab.SelectedTab.Text == "Meter")
             {
-                base.Size = new Size(0x42e, 670);
-                Devicetab.Size = new Size(0x406, 590);
+                base.Size = new Size(1070, 670);
+                this.Devicetab.Size = new Size(1030, 590);
             }
             else
             {
-                base.Size = new Size(0x2ad, 0x21e);
-                Devicetab.Size = new Size(0x289, 0x1cb);
+                base.Size = new Size(685, 542);
+                this.Devicetab.Size = new Size(649, 459);
             }
         }
 
@@ -652,8 +652,8 @@ namespace MBus_Utility
                 buf[len++] = 0;
                 buf[len++] = 0;
                 buf[len++] = 0;
-                int num2 = this.SendandReceive(len, buf, rawdata);
-                if ((num2 != 6) || ((rawdata[0] != 1) || (rawdata[1] != 0x27)))
+                int rxLen = this.SendandReceive(len, buf, rawdata);
+                if ((rxLen != 6) || ((rawdata[0] != 1) || (rawdata[1] != 0x27)))
                 {
                     MessageBox.Show("Change modbus ID fail!", "Modbus ID", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 }
@@ -703,8 +703,8 @@ namespace MBus_Utility
                 buf[index++] = 0xff;
                 buf[index++] = 0xff;
                 buf[index++] = 0xff;
-                int num2 = this.SendandReceive(index, buf, rawdata);
-                if ((num2 != 6) || ((rawdata[0] != 1) || (rawdata[1] != 0x27)))
+                int rxLen = this.SendandReceive(index, buf, rawdata);
+                if ((rxLen != 6) || ((rawdata[0] != 1) || (rawdata[1] != 0x27)))
                 {
                     MessageBox.Show("Change network parameter fail!", "IP configure", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 }
@@ -719,7 +719,7 @@ namespace MBus_Utility
         {
             int tabIndex = ((Button) sender).TabIndex;
             string text = ((Button) sender).Text;
-            int num2 = 0;
+            int rxLen = 0;
             int index = 0;
             byte[] buf = new byte[0x200];
             byte[] rawdata = new byte[0x200];
@@ -743,8 +743,8 @@ namespace MBus_Utility
                 buf[index++] = 0xff;
                 buf[index++] = 0xff;
                 buf[index++] = 0xff;
-                num2 = this.SendandReceive(index, buf, rawdata);
-                if (((num2 != 6) || (rawdata[0] != 1)) || ((rawdata[1] != 0x24) || (rawdata[5] != 2)))
+                rxLen = this.SendandReceive(index, buf, rawdata);
+                if (((rxLen != 6) || (rawdata[0] != 1)) || ((rawdata[1] != 0x24) || (rawdata[5] != 2)))
                 {
                     MessageBox.Show("Clear configuration fail!", "Clear User-defined Setting", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 }
@@ -766,7 +766,6 @@ namespace MBus_Utility
             else
             {
                 string[] get_data;
-                bool flag;
                 if (tabIndex < 6)
                 {
                     get_data = this.txt_MBus_Baud[10 + tabIndex].Text.Split(new char[] { ',' });
@@ -775,8 +774,7 @@ namespace MBus_Utility
                 {
                     get_data = this.txt_Com_Baud[((tabIndex - 6) + 10)].Text.Split(new char[] { ',' });
                 }
-                flag = this.Setting_Form.GetUARTParameter(get_data, ref this.FDR, ref this.DLM, ref this.DLL, ref this.LCR);
-                if (!flag)
+                if (!this.Setting_Form.GetUARTParameter(get_data, ref this.FDR, ref this.DLM, ref this.DLL, ref this.LCR))
                 {
                     ((Button) sender).Enabled = true;
                 }
@@ -786,8 +784,8 @@ namespace MBus_Utility
                     buf[index++] = this.DLM;
                     buf[index++] = this.DLL;
                     buf[index++] = this.LCR;
-                    num2 = this.SendandReceive(index, buf, rawdata);
-                    if (((num2 != 6) || (rawdata[0] != 1)) || ((rawdata[1] != 0x24) || (rawdata[5] != 2)))
+                    rxLen = this.SendandReceive(index, buf, rawdata);
+                    if (((rxLen != 6) || (rawdata[0] != 1)) || ((rawdata[1] != 0x24) || (rawdata[5] != 2)))
                     {
                         MessageBox.Show("Set configuration fail!", "Set User-defined Setting", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                     }
@@ -2170,44 +2168,41 @@ namespace MBus_Utility
 
         public void CrcInitialize()
         {
-            ushort num = 0;
-            ushort num2 = 0;
-            for (num = 0; num < 0x100; num = (ushort) (num + 1))
+            for (ushort i = 0; i < 0x100; i++)
             {
-                ushort num3 = num;
-                for (num2 = 0; num2 < 8; num2 = (ushort) (num2 + 1))
+                ushort crc = i;
+                for (int bit = 0; bit < 8; bit++)
                 {
-                    if ((num3 & 1) == 1)
+                    if ((crc & 1) == 1)
                     {
-                        num3 = (ushort) ((num3 >> 1) ^ 0xa001);
+                        crc = (ushort) ((crc >> 1) ^ 0xa001);
                     }
                     else
                     {
-                        num3 = (ushort) (num3 >> 1);
+                        crc = (ushort) (crc >> 1);
                     }
                 }
-                this.Crc16_Table[num] = (ushort) (num3 & 0xffff);
+                this.Crc16_Table[i] = crc;
             }
         }
 
         private ushort ClsCrc16(byte[] pData, byte dwLength)
         {
-            ushort num2;
             if (dwLength == 0)
             {
                 return 0;
             }
-            ushort num = 0xffff;
-            for (num2 = 0; num2 < dwLength; num2 = (ushort) (num2 + 1))
+            ushort crc = 0xffff;
+            for (int i = 0; i < dwLength; i++)
             {
-                num = (ushort) (this.Crc16_Table[(num ^ pData[num2]) & 0xff] ^ (num >> 8));
+                crc = (ushort) (this.Crc16_Table[(crc ^ pData[i]) & 0xff] ^ (crc >> 8));
             }
-            return num;
+            return crc;
         }
 
         public int SendandReceive(int len, byte[] data, byte[] rxbuf)
         {
-            bool flag = false;
+            bool waiting = false;
             int index = 0;
             if (this.Connect_Flag)
             {
@@ -2215,16 +2210,16 @@ namespace MBus_Utility
                 {
                     try
                     {
-                        byte[] buffer2 = new byte[len + 2];
-                        Array.Copy(data, buffer2, len);
-                        ushort num2 = this.ClsCrc16(data, (byte) len);
-                        buffer2[len + 1] = (byte) ((num2 >> 8) & 0xff);
-                        buffer2[len] = (byte) (num2 & 0xff);
-                        this.COMPort.Write(buffer2, 0, buffer2.Length);
-                        flag = true;
+                        byte[] frame = new byte[len + 2];
+                        Array.Copy(data, frame, len);
+                        ushort crc = this.ClsCrc16(data, (byte) len);
+                        frame[len + 1] = (byte) ((crc >> 8) & 0xff);
+                        frame[len] = (byte) (crc & 0xff);
+                        this.COMPort.Write(frame, 0, frame.Length);
+                        waiting = true;
                         Stopwatch frameTimer = new Stopwatch();
                         Stopwatch replyTimer = Stopwatch.StartNew();
-                        while (flag)
+                        while (waiting)
                         {
                             if (this.COMPort.BytesToRead > 0)
                             {
@@ -2235,14 +2230,14 @@ namespace MBus_Utility
                             else if (replyTimer.ElapsedMilliseconds > 1000L)
                             {
                                 replyTimer.Reset();
-                                flag = false;
+                                waiting = false;
                             }
                             if (frameTimer.ElapsedMilliseconds > 300L)
                             {
                                 if (index > 2)
                                 {
-                                    num2 = this.ClsCrc16(rxbuf, (byte) (index - 2));
-                                    if ((((num2 >> 8) & 0xff) != rxbuf[index - 1]) || ((num2 & 0xff) != rxbuf[index - 2]))
+                                    crc = this.ClsCrc16(rxbuf, (byte) (index - 2));
+                                    if ((((crc >> 8) & 0xff) != rxbuf[index - 1]) || ((crc & 0xff) != rxbuf[index - 2]))
                                     {
                                         index = 0;
                                         frameTimer.Reset();
@@ -2252,7 +2247,7 @@ namespace MBus_Utility
                                     frameTimer.Reset();
                                     return index;
                                 }
-                                flag = false;
+                                waiting = false;
                             }
                             Thread.Sleep(10);
                         }
@@ -2267,30 +2262,29 @@ namespace MBus_Utility
                 }
                 else
                 {
-                    byte[] buffer = new byte[len + 6];
+                    byte[] request = new byte[len + 6];
                     try
                     {
-                        byte[] buffer3 = new byte[0x100];
+                        byte[] reply = new byte[0x100];
                         EndPoint remoteEP = this.Host_IP;
-                        buffer[0] = 1;
-                        buffer[1] = 2;
-                        buffer[2] = 0;
-                        buffer[3] = 0;
-                        buffer[4] = (byte) (len >> 8);
-                        buffer[5] = (byte) len;
-                        Array.Copy(data, 0, buffer, 6, len);
-                        this.Modbus_Client.Client.SendTo(buffer, this.Host_IP);
-                        index = this.Modbus_Client.Client.ReceiveFrom(buffer3, ref remoteEP);
+                        request[0] = 1;
+                        request[1] = 2;
+                        request[2] = 0;
+                        request[3] = 0;
+                        request[4] = (byte) (len >> 8);
+                        request[5] = (byte) len;
+                        Array.Copy(data, 0, request, 6, len);
+                        this.Modbus_Client.Client.SendTo(request, this.Host_IP);
+                        index = this.Modbus_Client.Client.ReceiveFrom(reply, ref remoteEP);
                         index -= 6;
-                        Array.Copy(buffer3, 6, rxbuf, 0, index);
-                        flag = false;
+                        Array.Copy(reply, 6, rxbuf, 0, index);
                         return index;
                     }
-                    catch (Exception exception2)
+                    catch (Exception exception)
                     {
                         this.Modbus_Client.Close();
                         index = 0;
-                        MessageBox.Show(exception2.Message, "Send Ethernet", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                        MessageBox.Show(exception.Message, "Send Ethernet", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                     }
                 }
             }
