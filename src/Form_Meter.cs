@@ -9,13 +9,13 @@ namespace MBus_Utility
     public partial class Form_Meter : Form
     {
         private Main MForm;
-        private bool Fixable;
+        private bool FromScan;
         /// <summary>
         /// This array is indexed by the medium code itself, and each entry's hex prefix equals its
         /// position: index 0x10 holds "10H", and 0x49 holds "49H". Empty entries are codes with no
         /// name, and they are left out of the drop-down.
         /// </summary>
-        private string[] C_metemedium = new string[]{
+        private string[] C_MeterMedium = new string[]{
         "",
         "",
         "",
@@ -102,7 +102,7 @@ namespace MBus_Utility
         /// covering 0 to 55. Empty strings fill the unnamed numbers so that the positions stay
         /// aligned.
         /// </summary>
-        private string[] E_metemedium = new string[]{
+        private string[] E_MeterMedium = new string[]{
         "0. Other",
         "1. Oil",
         "2. Electricity",
@@ -163,24 +163,22 @@ namespace MBus_Utility
         {
             InitializeComponent();
             MForm = main_Form;
-            this.Fixable = MeterScan;
+            this.FromScan = MeterScan;
 
         }
 
         private void Form_Meter_Load(object sender, EventArgs e)
         {
-            string a = "--";
             int i;
-            Point Pt = new Point(500, 200);
-            this.Location = Pt;
+            this.Location = new Point(500, 200);
 
 
 
             // Item 0 is "--", and items 1 to 101 are the addresses 0 to 100. So the index is
             // always address + 1, which is why the scanned address is shifted when selected.
-            Addrcbx.Items.Add(a);
+            Addrcbx.Items.Add("--");
 
-            if (Fixable)
+            if (FromScan)
             {
                 for (i = 0; i < 101; i++)
                 {
@@ -193,7 +191,7 @@ namespace MBus_Utility
                 {
                     this.Sntxt.Text = MForm.ScanEuID;
                     this.Sntxt.Enabled = false;
-                    this.Mediumcbx.Text = E_metemedium[MForm.ScanEuType];
+                    this.Mediumcbx.Text = E_MeterMedium[MForm.ScanEuType];
                     this.Mediumcbx.Enabled = false;
                     this.Procbx.Text = "EN-13757";
                     this.Procbx.Enabled = false;
@@ -204,7 +202,7 @@ namespace MBus_Utility
                 {
                     this.Sntxt.Text = MForm.ScanCnID;
                     this.Sntxt.Enabled = false;
-                    this.Mediumcbx.Text = C_metemedium[MForm.ScanCnType];
+                    this.Mediumcbx.Text = C_MeterMedium[MForm.ScanCnType];
                     this.Mediumcbx.Enabled = false;
                     this.Procbx.Text = "CJ/T-188";
                     this.Procbx.Enabled = false;
@@ -232,13 +230,12 @@ namespace MBus_Utility
         private void btn_AddMeter_Click(object sender, EventArgs e)
         {
             int i;
-            int Txlen=0;
             // Both buffers hold 512 bytes, which caps any single request or reply exchanged
             // through SendandReceive.
             byte[] Send = new byte[512];
             byte[] Redata = new byte[512];
-            string b1="";
-            string Sn, Proc, Mod, Med, Cpoint,Funiti,Fnum,Funitj,Fnumj,Funitk,Fnuml="";
+            string Folder="";
+            string Sn, Proc, Mod, Med, Cycle, Format, Unit, Unit1, DifVif, Unit2, Description = "";
             int Rlen = 0;
             Byte db = 0;
             int MyDataLen = 0;
@@ -259,7 +256,7 @@ namespace MBus_Utility
                 {
 
                     
-                    Cpoint = Cycletxt.Text;
+                    Cycle = Cycletxt.Text;
                 }
                 else
                 {
@@ -272,7 +269,7 @@ namespace MBus_Utility
                         System.Windows.Forms.MessageBoxIcon.Error);
                         return;
                     }
-                    Cpoint = "-";
+                    Cycle = "-";
                     MForm.datatable_Meter.Rows[0][7] = Cycletxt.Text;
                     MForm.datagridview_Meter.Rows[0].Cells[7].Value = Cycletxt.Text;
                 }
@@ -304,11 +301,11 @@ namespace MBus_Utility
                         // the zero-based slot index that the next three arrays use before it is
                         // incremented.
                         db=(Byte)(MForm.MeterQuantity+1);
-                        b1=db.ToString();
+                        Folder=db.ToString();
                         Sn=MForm.ScanEuID;
                         Med=MForm.EU_FixedDataMedium[medium0];
 
-                        MForm.datatable_Meter.Rows.Add(b1,Sn, Proc, Mod, Med, "", "", Cpoint, "", MyDataLen.ToString(), "");
+                        MForm.datatable_Meter.Rows.Add(Folder,Sn, Proc, Mod, Med, "", "", Cycle, "", MyDataLen.ToString(), "");
                         // Header layout of MeterTemp: [0] record kind, [1] register count, [2] bus
                         // address, [3..6] the four ID bytes, [7] medium, [8] number of structure
                         // bytes stored from index 9 onward. The fixed form stores 2 there, meaning
@@ -329,19 +326,19 @@ namespace MBus_Utility
                         MForm.MeterQuantity++;
                         MForm.MeterProtocol |= 0x01;
                         MForm.MeterPollingTime = Convert.ToUInt16(Cycletxt.Text);
-                        Funitj = MForm.EU_FixedDataValue[MForm.MeterTemp[9] & 0x3f];
+                        Unit1 = MForm.EU_FixedDataValue[MForm.MeterTemp[9] & 0x3f];
                         
                         // Each data row records the current register address in four hex digits,
                         // for example 16 becomes "0010". The address then advances by that point's
                         // size, so the rows tile the register space without gaps.
                         Rlen = MForm.CurrentModAddr;
-                        MForm.datatable_Meter.Rows.Add("", "", "", "", "", "", Funitj, "", "Counter 1", Rlen.ToString("X4"), "");
-                        Funitk = MForm.EU_FixedDataValue[MForm.MeterTemp[10] & 0x3f];
+                        MForm.datatable_Meter.Rows.Add("", "", "", "", "", "", Unit1, "", "Counter 1", Rlen.ToString("X4"), "");
+                        Unit2 = MForm.EU_FixedDataValue[MForm.MeterTemp[10] & 0x3f];
                         // Each counter occupies two 16-bit registers, so the second counter starts
                         // two registers after the first one.
                         MForm.CurrentModAddr += 2;
                         Rlen = MForm.CurrentModAddr;
-                        MForm.datatable_Meter.Rows.Add("", "", "", "", "", "", Funitk, "", "Counter 2", Rlen.ToString("X4"), "");
+                        MForm.datatable_Meter.Rows.Add("", "", "", "", "", "", Unit2, "", "Counter 2", Rlen.ToString("X4"), "");
                         MForm.CurrentModAddr += 2;
                         
                         MForm.currentEuMeterNum++;
@@ -349,7 +346,7 @@ namespace MBus_Utility
                     else //varible data
                     {
                         db=(Byte)(MForm.MeterQuantity+1);
-                       b1=db.ToString();
+                       Folder=db.ToString();
                        Sn=MForm.ScanEuID;
                        // This first pass sums only the register count, so the meter row can be
                        // written before its data rows. A record of n bytes takes n/2 registers
@@ -370,8 +367,8 @@ namespace MBus_Utility
                        }
                        
                        
-                       Med=E_metemedium[(byte)MForm.ScanEuType];
-                       MForm.datatable_Meter.Rows.Add(b1,Sn, Proc, Mod, Med, "", "", Cpoint, "", MyDataLen.ToString(), "");
+                       Med=E_MeterMedium[(byte)MForm.ScanEuType];
+                       MForm.datatable_Meter.Rows.Add(Folder,Sn, Proc, Mod, Med, "", "", Cycle, "", MyDataLen.ToString(), "");
                       
                        foreach (_mbus_data_record datarecord in MForm.MBlock)
                        {
@@ -379,40 +376,40 @@ namespace MBus_Utility
                            // but their header bytes are still stored in MeterTemp below.
                            if (datarecord.data_len != 0)
                            {
-                               Fnum = "";
-                               Funiti = MForm.EU_Unit[datarecord.drh.dib.dif & 0x0F];
+                               Unit = "";
+                               Format = MForm.EU_Unit[datarecord.drh.dib.dif & 0x0F];
                                // When the DIF is 0x0F, the VIF is not used to look up a value or
                                // description, so the row has empty value and description text.
                                if (datarecord.drh.dib.dif != 0x0F)
                                {
-                                   Fnum = MForm.EU_VariableDataValue[(datarecord.drh.vib.vif & 0x7f)];
-                                   Fnuml = MForm.EU_Description[(datarecord.drh.vib.vif & 0x7f)];
+                                   Unit = MForm.EU_VariableDataValue[(datarecord.drh.vib.vif & 0x7f)];
+                                   Description = MForm.EU_Description[(datarecord.drh.vib.vif & 0x7f)];
                                }
                                else
                                {
-                                   Fnum = "";
-                                   Fnuml = "";
+                                   Unit = "";
+                                   Description = "";
                                }
                                db = (byte)(datarecord.drh.dib.dif);
-                               // Fnumj is the record header written as hex: the DIF, then each
+                               // DifVif is the record header written as hex: the DIF, then each
                                // DIFE, then the VIF, then each VIFE. For example, DIF 04 followed
                                // by VIF 13 gives "0413".
-                               Fnumj = db.ToString("X2");
+                               DifVif = db.ToString("X2");
                                if (datarecord.drh.dib.ndife != 0)
                                {
                                    for (int kl = 0; kl < datarecord.drh.dib.ndife; kl++)
                                    {
-                                       Fnumj += datarecord.drh.dib.dife[kl].ToString("X2");
+                                       DifVif += datarecord.drh.dib.dife[kl].ToString("X2");
                                    }
                                }
 
                                db = (byte)(datarecord.drh.vib.vif);
-                               Fnumj += db.ToString("X2");
+                               DifVif += db.ToString("X2");
                                if (datarecord.drh.vib.nvife != 0)
                                {
                                    for (int kl = 0; kl < datarecord.drh.vib.nvife; kl++)
                                    {
-                                       Fnumj += datarecord.drh.vib.vife[kl].ToString("X2");
+                                       DifVif += datarecord.drh.vib.vife[kl].ToString("X2");
                                    }
                                }
 
@@ -420,7 +417,7 @@ namespace MBus_Utility
 
 
 
-                               MForm.datatable_Meter.Rows.Add("", "", "", "", "", Funiti, Fnum, "", Fnuml, Rlen.ToString("X4"), Fnumj);
+                               MForm.datatable_Meter.Rows.Add("", "", "", "", "", Format, Unit, "", Description, Rlen.ToString("X4"), DifVif);
                                // This rounding must match the first pass exactly. Otherwise, the
                                // register count stored in the meter row and MeterTemp[1] would
                                // differ from the addresses actually handed out.
@@ -502,11 +499,11 @@ namespace MBus_Utility
                     Mod = "-";
 
                     db=(Byte)(MForm.MeterQuantity+1);
-                    b1 = db.ToString();
+                    Folder = db.ToString();
                     // For CJ/T-188 meters, the register count comes straight from the scan. The
                     // two layouts below add up to it: 2+2+4+1 = 9, and 8×2+4+1 = 21.
                     MyDataLen = MForm.ScanCnDataLen;
-                    MForm.datatable_Meter.Rows.Add(b1, Sn, Proc, Mod, Med, "", "", Cpoint, "", MyDataLen.ToString(), "");
+                    MForm.datatable_Meter.Rows.Add(Folder, Sn, Proc, Mod, Med, "", "", Cycle, "", MyDataLen.ToString(), "");
                     if(MForm.ScanCnDataLen == 9)
                     {
                         Rlen = MForm.CurrentModAddr;
@@ -725,11 +722,11 @@ namespace MBus_Utility
                         Byte medium0 = (Byte)(((MForm.MeterTemp[9] & 0xc0) >> 6) | ((MForm.MeterTemp[10] & 0xc0) >> 4));
                         
                         db=(Byte)(MForm.MeterQuantity+1);
-                        b1 = db.ToString();
+                        Folder = db.ToString();
                         Sn = MForm.ScanEuID;
                         Med = MForm.EU_FixedDataMedium[medium0];
 
-                        MForm.datatable_Meter.Rows.Add(b1, Sn, Proc, Mod, Med, "", "", Cpoint, "", MyDataLen.ToString(), "");
+                        MForm.datatable_Meter.Rows.Add(Folder, Sn, Proc, Mod, Med, "", "", Cycle, "", MyDataLen.ToString(), "");
                         MForm.MeterTemp[0] = 0x81;
                         MForm.MeterTemp[1] = (byte)MyDataLen;
                         // Mod is always "-" in this path, so the address byte is always 0xFD.
@@ -754,21 +751,21 @@ namespace MBus_Utility
                         MForm.MeterQuantity++;
                         MForm.MeterProtocol |= 0x01;
                         MForm.MeterPollingTime = Convert.ToUInt16(Cycletxt.Text);
-                        Funitj = MForm.EU_FixedDataValue[MForm.MeterTemp[9] & 0x3f];
+                        Unit1 = MForm.EU_FixedDataValue[MForm.MeterTemp[9] & 0x3f];
                         
                         Rlen = MForm.CurrentModAddr;
-                        MForm.datatable_Meter.Rows.Add("", "", "", "", "", "", Funitj, "", "Counter 1", Rlen.ToString("X4"), "");
-                        Funitk = MForm.EU_FixedDataValue[MForm.MeterTemp[10] & 0x3f];
+                        MForm.datatable_Meter.Rows.Add("", "", "", "", "", "", Unit1, "", "Counter 1", Rlen.ToString("X4"), "");
+                        Unit2 = MForm.EU_FixedDataValue[MForm.MeterTemp[10] & 0x3f];
                         MForm.CurrentModAddr += 2;
                         Rlen = MForm.CurrentModAddr;
-                        MForm.datatable_Meter.Rows.Add("", "", "", "", "", "", Funitk, "", "Counter 2", Rlen.ToString("X4"), "");
+                        MForm.datatable_Meter.Rows.Add("", "", "", "", "", "", Unit2, "", "Counter 2", Rlen.ToString("X4"), "");
                         MForm.CurrentModAddr += 2;
                         MForm.currentEuMeterNum++;
                     }
                     else
                     {
                         db=(Byte)(MForm.MeterQuantity+1);
-                       b1=db.ToString();
+                       Folder=db.ToString();
                        Sn=MForm.ScanEuID;
                        foreach (_mbus_data_record datarecord in MForm.MBlock)
                        {
@@ -784,44 +781,44 @@ namespace MBus_Utility
                            }
 
                        }
-                       Med=E_metemedium[(byte)MForm.ScanEuType];
-                       MForm.datatable_Meter.Rows.Add(b1, Sn, Proc, Mod, Med, "", "", Cpoint, "", MyDataLen.ToString(),"");
+                       Med=E_MeterMedium[(byte)MForm.ScanEuType];
+                       MForm.datatable_Meter.Rows.Add(Folder, Sn, Proc, Mod, Med, "", "", Cycle, "", MyDataLen.ToString(),"");
 
                        foreach (_mbus_data_record datarecord in MForm.MBlock)
                        {
                            if (datarecord.data_len != 0)
                            {
-                               Fnum = "";
-                               Funiti = MForm.EU_Unit[datarecord.drh.dib.dif & 0x0F];
+                               Unit = "";
+                               Format = MForm.EU_Unit[datarecord.drh.dib.dif & 0x0F];
                                if (datarecord.drh.dib.dif != 0x0F)
                                {
-                                   Fnum = MForm.EU_VariableDataValue[(datarecord.drh.vib.vif & 0x7f)];
-                                   Fnuml = MForm.EU_Description[(datarecord.drh.vib.vif & 0x7f)];
+                                   Unit = MForm.EU_VariableDataValue[(datarecord.drh.vib.vif & 0x7f)];
+                                   Description = MForm.EU_Description[(datarecord.drh.vib.vif & 0x7f)];
                                }
                                else
                                {
                                    // Unlike the scanned path, records with DIF 0x0F get the label
                                    // "Manufacturer define" instead of an empty description.
-                                   Fnum = "";
-                                   Fnuml = "Manufacturer define";
+                                   Unit = "";
+                                   Description = "Manufacturer define";
                                }
                                db = (byte)(datarecord.drh.dib.dif);
-                               Fnumj = db.ToString("X2");
+                               DifVif = db.ToString("X2");
                                if (datarecord.drh.dib.ndife != 0)
                                {
                                    for (int kl = 0; kl < datarecord.drh.dib.ndife; kl++)
                                    {
-                                       Fnumj += datarecord.drh.dib.dife[kl].ToString("X2");
+                                       DifVif += datarecord.drh.dib.dife[kl].ToString("X2");
                                    }
                                }
 
                                db = (byte)(datarecord.drh.vib.vif);
-                               Fnumj += db.ToString("X2");
+                               DifVif += db.ToString("X2");
                                if (datarecord.drh.vib.nvife != 0)
                                {
                                    for (int kl = 0; kl < datarecord.drh.vib.nvife; kl++)
                                    {
-                                       Fnumj += datarecord.drh.vib.vife[kl].ToString("X2");
+                                       DifVif += datarecord.drh.vib.vife[kl].ToString("X2");
                                    }
                                }
 
@@ -832,7 +829,7 @@ namespace MBus_Utility
 
                         
 
-                               MForm.datatable_Meter.Rows.Add("", "", "", "", "", Funiti, Fnum, "", Fnuml, Rlen.ToString("X4"), Fnumj);
+                               MForm.datatable_Meter.Rows.Add("", "", "", "", "", Format, Unit, "", Description, Rlen.ToString("X4"), DifVif);
                                if (datarecord.data_len % 2 == 0)
                                {
                                    MForm.CurrentModAddr += datarecord.data_len / 2;
@@ -909,7 +906,7 @@ namespace MBus_Utility
                     Mod = "-";
 
                     db=(Byte)(MForm.MeterQuantity+1);
-                    b1 = db.ToString();
+                    Folder = db.ToString();
                     
                     // A CJ/T-188 serial uses 14 hex characters, which make 7 bytes sent last byte
                     // first, like the EN-13757 serial.
@@ -921,7 +918,7 @@ namespace MBus_Utility
                         return;
                     }
                     // The medium code is read from the first two characters of the item text as
-                    // hex: "10H. Cold water" gives 0x10. Only the C_metemedium entries have that
+                    // hex: "10H. Cold water" gives 0x10. Only the C_MeterMedium entries have that
                     // form, and they are the ones listed when CJ/T-188 is chosen.
                     Byte MedType = (Byte)Convert.ToInt16(Mediumcbx.Text.Substring(0, 2), 16);
                     i = 0;
@@ -1007,7 +1004,7 @@ namespace MBus_Utility
                     }
 
                     MyDataLen = MForm.ScanCnDataLen;
-                    MForm.datatable_Meter.Rows.Add(b1, Sn, Proc, Mod, Med, "", "", Cpoint, "", MyDataLen.ToString(),"");
+                    MForm.datatable_Meter.Rows.Add(Folder, Sn, Proc, Mod, Med, "", "", Cycle, "", MyDataLen.ToString(),"");
                     if (MForm.ScanCnDataLen == 9)
                     {
                         Rlen = MForm.CurrentModAddr;
@@ -1115,7 +1112,7 @@ namespace MBus_Utility
             {
                 // Only named media are listed, so the drop-down index does not equal the code. The
                 // code is taken from the text instead.
-                foreach (string s in E_metemedium)
+                foreach (string s in E_MeterMedium)
                 {
                     if (s != "")
                     {
@@ -1126,7 +1123,7 @@ namespace MBus_Utility
             }
             else
             {
-                foreach (string s in C_metemedium)
+                foreach (string s in C_MeterMedium)
                 {
                     if (s != "")
                     {
