@@ -1083,16 +1083,16 @@ namespace MBus_Utility
         public bool Process_Cn_MeterData(byte[] rawdata, int dlen)
         {
             int num2;
-            string newValue = "";
-            int num3 = 0;
+            string id = "";
+            int start = 0;
             this.ScanCnMeter = true;
             this.ScanCnID = "";
             for (num2 = 0; num2 < dlen; num2++)
             {
                 if (rawdata[num2] == 0x68)
                 {
-                    num3 = num2 + 1;
-                    this.ScanCnType = rawdata[num3];
+                    start = num2 + 1;
+                    this.ScanCnType = rawdata[start];
                     break;
                 }
             }
@@ -1104,8 +1104,8 @@ namespace MBus_Utility
             {
                 this.ScanCnDataLen = 9;
                 Array.Resize<byte>(ref this.ScanCnDataUnit, 4);
-                this.ScanCnDataUnit[0] = rawdata[num3 + 0x11];
-                this.ScanCnDataUnit[1] = rawdata[num3 + 0x16];
+                this.ScanCnDataUnit[0] = rawdata[start + 0x11];
+                this.ScanCnDataUnit[1] = rawdata[start + 0x16];
                 this.ScanCnDataUnit[2] = 0x3d;
                 this.ScanCnDataUnit[3] = 0;
             }
@@ -1113,11 +1113,11 @@ namespace MBus_Utility
             {
                 this.ScanCnDataLen = 0x15;
                 Array.Resize<byte>(ref this.ScanCnDataUnit, 10);
-                this.ScanCnDataUnit[0] = rawdata[num3 + 0x11];
-                this.ScanCnDataUnit[1] = rawdata[num3 + 0x16];
-                this.ScanCnDataUnit[2] = rawdata[num3 + 0x1b];
-                this.ScanCnDataUnit[3] = rawdata[num3 + 0x20];
-                this.ScanCnDataUnit[4] = rawdata[num3 + 0x25];
+                this.ScanCnDataUnit[0] = rawdata[start + 0x11];
+                this.ScanCnDataUnit[1] = rawdata[start + 0x16];
+                this.ScanCnDataUnit[2] = rawdata[start + 0x1b];
+                this.ScanCnDataUnit[3] = rawdata[start + 0x20];
+                this.ScanCnDataUnit[4] = rawdata[start + 0x25];
                 this.ScanCnDataUnit[5] = 0x3f;
                 this.ScanCnDataUnit[6] = 0x3f;
                 this.ScanCnDataUnit[7] = 0x3e;
@@ -1126,18 +1126,18 @@ namespace MBus_Utility
             }
             for (num2 = 7; num2 > 0; num2--)
             {
-                this.Cn_ID[7 - num2] = rawdata[num3 + num2];
-                newValue = newValue + this.Cn_ID[7 - num2].ToString("X2");
+                this.Cn_ID[7 - num2] = rawdata[start + num2];
+                id = id + this.Cn_ID[7 - num2].ToString("X2");
             }
             for (num2 = 0; num2 < this.MeterQuantity; num2++)
             {
-                if (this.CurrentMeterIDs[num2] == newValue)
+                if (this.CurrentMeterIDs[num2] == id)
                 {
                     MessageBox.Show("Repeated serial number!", "Scan Meter", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                     return false;
                 }
             }
-            this.ScanCnID = newValue;
+            this.ScanCnID = id;
             return true;
         }
 
@@ -1205,10 +1205,10 @@ namespace MBus_Utility
         public bool Process_Eu_MeterData(byte[] rawdata, int dlen)
         {
             int index;
-            byte num2;
-            string newValue = "";
+            byte ci;
+            string id = "";
             int num5 = 0;
-            int num6 = 0;
+            int recordCount = 0;
             byte[] src = new byte[0x200];
             _mblock_data data = new _mblock_data();
             this.ScanEuMeter = true;
@@ -1218,21 +1218,21 @@ namespace MBus_Utility
                 for (index = 0; index < 4; index++)
                 {
                     this.Eu_ID[index] = src[10 - index];
-                    newValue = newValue + this.Eu_ID[index].ToString("X2");
+                    id = id + this.Eu_ID[index].ToString("X2");
                 }
                 for (index = 0; index < this.MeterQuantity; index++)
                 {
-                    if (this.CurrentMeterIDs[index] == newValue)
+                    if (this.CurrentMeterIDs[index] == id)
                     {
                         MessageBox.Show("Repeated serial number!", "Scan Meter", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                         return false;
                     }
                 }
-                this.ScanEuID = newValue;
+                this.ScanEuID = id;
                 this.ScanEuDataLen = src[1];
                 this.ScanEuAddr = src[5];
-                num2 = src[6];
-                if ((num2 == 0x72) || (num2 == 0x76))
+                ci = src[6];
+                if ((ci == 0x72) || (ci == 0x76))
                 {
                     num5 = 0x13;
                     while (num5 < (this.ScanEuDataLen + 4))
@@ -1251,7 +1251,7 @@ namespace MBus_Utility
                             record.drh.vib.nvife = 0;
                             record.drh.vib.vif = 0;
                             this.MBlock.AddLast(record);
-                            num6++;
+                            recordCount++;
                         }
                         else
                         {
@@ -1259,12 +1259,11 @@ namespace MBus_Utility
                             record.drh.dib.ndife = 0;
                             while (((src[num5] & 0x80) != 0) && (record.drh.dib.ndife < 10))
                             {
-                                byte num9 = src[num5 + 1];
                                 if (record.drh.dib.dife == null)
                                 {
                                     record.drh.dib.dife = new byte[10];
                                 }
-                                record.drh.dib.dife[record.drh.dib.ndife] = num9;
+                                record.drh.dib.dife[record.drh.dib.ndife] = src[num5 + 1];
                                 record.drh.dib.ndife++;
                                 num5++;
                             }
@@ -1274,25 +1273,24 @@ namespace MBus_Utility
                             {
                                 record.drh.vib.custom_vif = new byte[0x80];
                                 num5++;
-                                int dst = src[num5++];
-                                if ((dst >= record.drh.vib.custom_vif.Length) || ((num5 + dst) > src.Length))
+                                int strLen = src[num5++];
+                                if ((strLen >= record.drh.vib.custom_vif.Length) || ((num5 + strLen) > src.Length))
                                 {
                                     break;
                                 }
-                                this.mbus_data_str_decode(ref record.drh.vib.custom_vif, ref src, num5, dst);
-                                num5 += dst;
+                                this.mbus_data_str_decode(ref record.drh.vib.custom_vif, ref src, num5, strLen);
+                                num5 += strLen;
                             }
                             else
                             {
                                 record.drh.vib.nvife = 0;
                                 while (((src[num5] & 0x80) != 0) && (record.drh.vib.nvife < 10))
                                 {
-                                    byte num10 = src[num5 + 1];
                                     if (record.drh.vib.vife == null)
                                     {
                                         record.drh.vib.vife = new byte[10];
                                     }
-                                    record.drh.vib.vife[record.drh.vib.nvife] = num10;
+                                    record.drh.vib.vife[record.drh.vib.nvife] = src[num5 + 1];
                                     record.drh.vib.nvife++;
                                     num5++;
                                 }
@@ -1326,10 +1324,10 @@ namespace MBus_Utility
                                 record.data[index] = src[num5++];
                             }
                             this.MBlock.AddLast(record);
-                            num6++;
+                            recordCount++;
                         }
                     }
-                    this.currentEuDataNum = num6;
+                    this.currentEuDataNum = recordCount;
                     this.EuMeterTotolVarible[this.currentEuMeterNum] = this.currentEuDataNum;
                     this.ScanEuType = src[14];
                     data.mbus_data_record_LinkedList = this.MBlock;
@@ -1337,7 +1335,7 @@ namespace MBus_Utility
                     this.IsEuFixed = false;
                     return true;
                 }
-                if ((num2 == 0x73) || (num2 == 0x77))
+                if ((ci == 0x73) || (ci == 0x77))
                 {
                     this.MFixed.id_bcd = new byte[4];
                     this.MFixed.cnt1_val = new byte[4];
@@ -1372,10 +1370,10 @@ namespace MBus_Utility
 
         private void btn_Scan_Click(object sender, EventArgs e)
         {
-            bool flag = false;
+            bool found = false;
             byte[] buf = new byte[0x200];
             byte[] rawdata = new byte[0x200];
-            byte num = 0;
+            byte count = 0;
             int index = 0;
             buf[index++] = 1;
             buf[index++] = 0x2a;
@@ -1383,20 +1381,20 @@ namespace MBus_Utility
             buf[index++] = 0;
             buf[index++] = 0;
             buf[index++] = 0;
-            int num2 = this.SendandReceive(index, buf, rawdata);
-            if (((num2 != 3) || (rawdata[0] != 1)) || (rawdata[1] != 0x2a))
+            int rxLen = this.SendandReceive(index, buf, rawdata);
+            if (((rxLen != 3) || (rawdata[0] != 1)) || (rawdata[1] != 0x2a))
             {
                 MessageBox.Show("Boardcast scan fail!", "Scan Meter", MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
             else
             {
-                num = rawdata[2];
-                if (num != 0)
+                count = rawdata[2];
+                if (count != 0)
                 {
-                    flag = true;
-                    if ((num % 2) == 1)
+                    found = true;
+                    if ((count % 2) == 1)
                     {
-                        rawdata[2] = (byte) (num + 1);
+                        rawdata[2] = (byte) (count + 1);
                     }
                     index = 0;
                     buf[index++] = 1;
@@ -1406,14 +1404,14 @@ namespace MBus_Utility
                     buf[index++] = 0;
                     buf[index++] = (byte) (rawdata[2] / 2);
                     buf[index++] = rawdata[2];
-                    num2 = this.SendandReceive(index, buf, rawdata);
-                    if (num2 != (3 + num))
+                    rxLen = this.SendandReceive(index, buf, rawdata);
+                    if (rxLen != (3 + count))
                     {
                         MessageBox.Show("Read meter data fail!", "Scan Meter", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                         return;
                     }
-                    flag = this.Process_Eu_MeterData(rawdata, num2);
-                    if (!flag)
+                    found = this.Process_Eu_MeterData(rawdata, rxLen);
+                    if (!found)
                     {
                         return;
                     }
@@ -1425,20 +1423,20 @@ namespace MBus_Utility
                 buf[index++] = 1;
                 buf[index++] = 0;
                 buf[index++] = 1;
-                num2 = this.SendandReceive(index, buf, rawdata);
-                if (((num2 != 3) || (rawdata[0] != 1)) || (rawdata[1] != 0x2a))
+                rxLen = this.SendandReceive(index, buf, rawdata);
+                if (((rxLen != 3) || (rawdata[0] != 1)) || (rawdata[1] != 0x2a))
                 {
                     MessageBox.Show("Boardcast scan fail!", "Scan Meter", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 }
                 else
                 {
-                    num = rawdata[2];
-                    if (num != 0)
+                    count = rawdata[2];
+                    if (count != 0)
                     {
-                        flag = true;
-                        if ((num % 2) == 1)
+                        found = true;
+                        if ((count % 2) == 1)
                         {
-                            rawdata[2] = (byte) (num + 1);
+                            rawdata[2] = (byte) (count + 1);
                         }
                         index = 0;
                         buf[index++] = 1;
@@ -1448,22 +1446,20 @@ namespace MBus_Utility
                         buf[index++] = 0;
                         buf[index++] = (byte) (rawdata[2] / 2);
                         buf[index++] = rawdata[2];
-                        num2 = this.SendandReceive(index, buf, rawdata);
-                        if (num2 != (3 + num))
+                        rxLen = this.SendandReceive(index, buf, rawdata);
+                        if (rxLen != (3 + count))
                         {
                             MessageBox.Show("Read meter data fail!", "Scan Meter", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                             return;
                         }
-                        flag = this.Process_Cn_MeterData(rawdata, num2);
-                        if (!flag)
+                        found = this.Process_Cn_MeterData(rawdata, rxLen);
+                        if (!found)
                         {
                             return;
                         }
                     }
-                    if (flag)
+                    if (found)
                     {
-                        Point location = base.Location;
-                        Point point2 = new Point(location.X + 450, base.Location.Y + 170);
                         this.MeterScanned = true;
                         if (this.MeterForm == null)
                         {
@@ -1471,7 +1467,7 @@ namespace MBus_Utility
                             this.MeterForm.Disposed += new EventHandler(this.MeterForm_Disposed);
                             this.MeterForm.FormClosed += new FormClosedEventHandler(this.MeterForm_FormClosed);
                         }
-                        this.MeterForm.Location = point2;
+                        this.MeterForm.Location = new Point(base.Location.X + 450, base.Location.Y + 170);
                         this.MeterForm.Show();
                         this.MeterForm.Select();
                         this.MeterForm.FormBorderStyle = FormBorderStyle.FixedSingle;
@@ -1482,15 +1478,13 @@ namespace MBus_Utility
 
         private void btn_Add_Click(object sender, EventArgs e)
         {
-            Point location = base.Location;
-            Point point2 = new Point(location.X + 450, base.Location.Y + 170);
             if (this.MeterForm == null)
             {
                 this.MeterForm = new Form_Meter(this, false);
                 this.MeterForm.Disposed += new EventHandler(this.MeterForm_Disposed);
                 this.MeterForm.FormClosed += new FormClosedEventHandler(this.MeterForm_FormClosed);
             }
-            this.MeterForm.Location = point2;
+            this.MeterForm.Location = new Point(base.Location.X + 450, base.Location.Y + 170);
             this.MeterForm.Show();
             this.MeterForm.Select();
             this.MeterForm.FormBorderStyle = FormBorderStyle.FixedSingle;
@@ -1636,15 +1630,13 @@ namespace MBus_Utility
         private void btn_Delete_Click(object sender, EventArgs e)
         {
             this.SelectToDelete = 0xff;
-            Point location = base.Location;
-            Point point2 = new Point(location.X + 450, base.Location.Y + 170);
             if (this.DeleteForm == null)
             {
                 this.DeleteForm = new Form_Delete(this);
                 this.DeleteForm.Disposed += new EventHandler(this.DeleteForm_Disposed);
                 this.DeleteForm.FormClosed += new FormClosedEventHandler(this.DeleteForm_FormClosed);
             }
-            this.DeleteForm.Location = point2;
+            this.DeleteForm.Location = new Point(base.Location.X + 450, base.Location.Y + 170);
             this.DeleteForm.Show();
             this.DeleteForm.Select();
             this.DeleteForm.FormBorderStyle = FormBorderStyle.FixedSingle;
@@ -1762,7 +1754,7 @@ namespace MBus_Utility
         {
             int num3;
             int num = 0;
-            byte[] destinationArray = new byte[8];
+            byte[] header = new byte[8];
             byte[] buf = new byte[0x200];
             byte[] rawdata = new byte[0x200];
             buf[num++] = 1;
@@ -1771,23 +1763,23 @@ namespace MBus_Utility
             buf[num++] = 0;
             buf[num++] = 0;
             buf[num++] = 2;
-            int num4 = this.SendandReceive(num, buf, rawdata);
-            if (num4 == 7)
+            int rxLen = this.SendandReceive(num, buf, rawdata);
+            if (rxLen == 7)
             {
-                Array.Copy(rawdata, 3, destinationArray, 0, 4);
+                Array.Copy(rawdata, 3, header, 0, 4);
             }
-            else if (num4 == 11)
+            else if (rxLen == 11)
             {
-                Array.Copy(rawdata, 3, destinationArray, 0, 8);
-                this.txt_Modbus_NodeID.Text = destinationArray[4].ToString("X");
+                Array.Copy(rawdata, 3, header, 0, 8);
+                this.txt_Modbus_NodeID.Text = header[4].ToString("X");
             }
-            else if (num4 == 0x17)
+            else if (rxLen == 0x17)
             {
-                Array.Copy(rawdata, 3, destinationArray, 0, 8);
+                Array.Copy(rawdata, 3, header, 0, 8);
                 Array.Copy(rawdata, 11, this.ModbusTCP_IP, 0, 4);
                 Array.Copy(rawdata, 15, this.ModbusTCP_Mask, 0, 4);
                 Array.Copy(rawdata, 0x13, this.ModbusTCP_Gateway, 0, 4);
-                this.txt_Modbus_NodeID.Text = destinationArray[4].ToString("X");
+                this.txt_Modbus_NodeID.Text = header[4].ToString("X");
                 for (num3 = 0; num3 < 4; num3++)
                 {
                     this.txt_ModbusTCP_IP[num3].Text = this.ModbusTCP_IP[num3].ToString();
@@ -1795,11 +1787,11 @@ namespace MBus_Utility
                     this.txt_ModbusTCP_Gateway[num3].Text = this.ModbusTCP_Gateway[num3].ToString();
                 }
             }
-            if ((destinationArray[0] != 0) && (destinationArray[0] != 0xff))
+            if ((header[0] != 0) && (header[0] != 0xff))
             {
-                this.MeterQuantity = destinationArray[0];
-                this.MeterProtocol = destinationArray[1];
-                this.MeterPollingTime = Convert.ToUInt16((int) ((destinationArray[2] << 8) + destinationArray[3]));
+                this.MeterQuantity = header[0];
+                this.MeterProtocol = header[1];
+                this.MeterPollingTime = Convert.ToUInt16((header[2] << 8) + header[3]);
                 for (int i = 0; i < this.MeterQuantity; i++)
                 {
                     num = 0;
@@ -1809,8 +1801,8 @@ namespace MBus_Utility
                     buf[num++] = (byte) i;
                     buf[num++] = 0;
                     buf[num++] = 0x20;
-                    num4 = this.SendandReceive(num, buf, rawdata);
-                    if (num4 != 0x43)
+                    rxLen = this.SendandReceive(num, buf, rawdata);
+                    if (rxLen != 0x43)
                     {
                         this.MeterQuantity = 0;
                         MessageBox.Show("Read meter configuration fail!", "Get meter setting", MessageBoxButtons.OK, MessageBoxIcon.Hand);
@@ -1835,8 +1827,8 @@ namespace MBus_Utility
                         buf[num++] = (byte) i;
                         buf[num++] = 0;
                         buf[num++] = (byte) (((rawdata[11] + 1) - 0x37) / 2);
-                        num4 = this.SendandReceive(num, buf, rawdata);
-                        if (num4 != ((buf[5] * 2) + 3))
+                        rxLen = this.SendandReceive(num, buf, rawdata);
+                        if (rxLen != ((buf[5] * 2) + 3))
                         {
                             this.MeterQuantity = 0;
                             MessageBox.Show("Read meter configuration fail!", "Get meter setting", MessageBoxButtons.OK, MessageBoxIcon.Hand);
@@ -1864,7 +1856,7 @@ namespace MBus_Utility
         private void DrawEuMeter(int index)
         {
             int num2;
-            string[] strArray = new string[] { 
+            string[] mediums = new string[] { 
                 "0. Other", "1. Oil", "2. Electricity", "3. Gas", "4. Heat (outlet)", "5. Steam", "6. Warm water", "7. Water", "8. Heat cost allocator", "9. Compressed air",
                 "10. Cooling (outlet)", "11. Cooling (inlet)", "12. Heat (inlet)", "13. Combined heat / cooling", "14. Bus / System component", "15. Unknown medium", "", "", "", "",
                 "20. Calorific value", "21. Hot water", "22. Cold water", "23. Dual register (hot/cold) water", "24. Pressure", "25. A/D Converter", "26. Smoke detector", "27. Room sensor", "28. Gas detector", "",
@@ -1872,35 +1864,28 @@ namespace MBus_Utility
                 "40. Waste water", "41. Waste", "42. Carbon dioxide", "", "", "", "", "", "", "49. Communication controller",
                 "50. Unidirectional repeater", "51. Bidirectional repeater", "", "", "54. Radio converter (system side)", "55. Radio converter (meter side)"
              };
-            string[] strArray2 = new string[] { "0.Other", "1.Oil", "2.Electricity", "3.Gas", "4.Heat", "5.Steam", "6.Hot Water", "7.Water", "8.H.C.A.", "9.Reserved", "10.Gas Mode 2", "11.Heat Mode 2", "12.Hot Water Mode 2", "13.Water Mode 2", "14.H.C.A. Mode 2", "15.Reserved" };
-            string str5 = "";
-            string str3 = ((byte) (index + 1)).ToString();
-            string str = this.MeterData[index, 1].ToString();
-            string str8 = (index == 0) ? this.MeterPollingTime.ToString() : "-";
-            string str2 = (this.MeterData[index, 2] == 0xfd) ? "-" : this.MeterData[index, 2].ToString();
-            string str4 = strArray[this.MeterData[index, 7]];
+            string serial = "";
+            string folder = (index + 1).ToString();
+            string registers = this.MeterData[index, 1].ToString();
+            string cycle = (index == 0) ? this.MeterPollingTime.ToString() : "-";
+            string address = (this.MeterData[index, 2] == 0xfd) ? "-" : this.MeterData[index, 2].ToString();
             for (num2 = 0; num2 < 4; num2++)
             {
-                str5 = str5 + this.MeterData[index, 3 + num2].ToString("X2");
+                serial = serial + this.MeterData[index, 3 + num2].ToString("X2");
             }
-            this.CurrentMeterIDs[index] = str5;
+            this.CurrentMeterIDs[index] = serial;
             this.CurrentMeterMediums[index] = this.MeterData[index, 7];
             if (this.MeterData[index, 0] == 0x81)
             {
-                string str6;
-                this.datatable_Meter.Rows.Add(new object[] { str3, str5, "EN-13757", str2, strArray2[this.MeterData[index, 7]], "", "", str8, "", str, "" });
-                byte s = (byte) (this.MeterData[index, 9] & 0x3f);
-                str6 = this.EU_FixedDataValue[s];
-                this.datatable_Meter.Rows.Add(new object[] { "", "", "", "", "", "", str6, "", "Counter 1", this.CurrentModAddr.ToString("X4"), "" });
+                this.datatable_Meter.Rows.Add(new object[] { folder, serial, "EN-13757", address, this.EU_FixedDataMedium[this.MeterData[index, 7]], "", "", cycle, "", registers, "" });
+                this.datatable_Meter.Rows.Add(new object[] { "", "", "", "", "", "", this.EU_FixedDataValue[this.MeterData[index, 9] & 0x3f], "", "Counter 1", this.CurrentModAddr.ToString("X4"), "" });
                 this.CurrentModAddr += 2;
-                s = (byte) (this.MeterData[index, 10] & 0x3f);
-                str6 = this.EU_FixedDataValue[s];
-                this.datatable_Meter.Rows.Add(new object[] { "", "", "", "", "", "", str6, "", "Counter 2", this.CurrentModAddr.ToString("X4"), "" });
+                this.datatable_Meter.Rows.Add(new object[] { "", "", "", "", "", "", this.EU_FixedDataValue[this.MeterData[index, 10] & 0x3f], "", "Counter 2", this.CurrentModAddr.ToString("X4"), "" });
                 this.CurrentModAddr += 2;
             }
             else
             {
-                this.datatable_Meter.Rows.Add(new object[] { str3, str5, "EN-13757", str2, str4, "", "", str8, "", str, "" });
+                this.datatable_Meter.Rows.Add(new object[] { folder, serial, "EN-13757", address, mediums[this.MeterData[index, 7]], "", "", cycle, "", registers, "" });
                 int j = 9;
                 while (j < (this.MeterData[index, 8] + 8))
                 {
@@ -1956,44 +1941,40 @@ namespace MBus_Utility
                         this.MBlockLoad.AddLast(item);
                     }
                 }
-                foreach (_mbus_data_record record2 in this.MBlockLoad)
+                foreach (_mbus_data_record record in this.MBlockLoad)
                 {
-                    _mbus_data_record record = record2;
                     if (record.data_len != 0)
                     {
-                        string newValue = "";
-                        str4 = this.EU_Unit[record.drh.dib.dif & 15];
-                        string str6;
-                        string str7;
+                        string format = this.EU_Unit[record.drh.dib.dif & 15];
+                        string unit;
+                        string description;
                         if (record.drh.dib.dif != 15)
                         {
-                            str6 = this.EU_VariableDataValue[record.drh.vib.vif & 0x7f];
-                            str7 = this.EU_Description[record.drh.vib.vif & 0x7f];
+                            unit = this.EU_VariableDataValue[record.drh.vib.vif & 0x7f];
+                            description = this.EU_Description[record.drh.vib.vif & 0x7f];
                         }
                         else
                         {
-                            str6 = "";
-                            str7 = "";
+                            unit = "";
+                            description = "";
                         }
-                        byte dif = record.drh.dib.dif;
-                        newValue = dif.ToString("X2");
+                        string difVif = record.drh.dib.dif.ToString("X2");
                         if (record.drh.dib.ndife != 0)
                         {
                             for (int k = 0; k < record.drh.dib.ndife; k++)
                             {
-                                newValue = newValue + record.drh.dib.dife[k].ToString("X2");
+                                difVif = difVif + record.drh.dib.dife[k].ToString("X2");
                             }
                         }
-                        dif = record.drh.vib.vif;
-                        newValue = newValue + dif.ToString("X2");
+                        difVif = difVif + record.drh.vib.vif.ToString("X2");
                         if (record.drh.vib.nvife != 0)
                         {
                             for (int m = 0; m < record.drh.vib.nvife; m++)
                             {
-                                newValue = newValue + record.drh.vib.vife[m].ToString("X2");
+                                difVif = difVif + record.drh.vib.vife[m].ToString("X2");
                             }
                         }
-                        this.datatable_Meter.Rows.Add(new object[] { "", "", "", "", "", str4, str6, "", str7, this.CurrentModAddr.ToString("X4"), newValue });
+                        this.datatable_Meter.Rows.Add(new object[] { "", "", "", "", "", format, unit, "", description, this.CurrentModAddr.ToString("X4"), difVif });
                         if ((record.data_len % 2) == 0)
                         {
                             this.CurrentModAddr += record.data_len / 2;
